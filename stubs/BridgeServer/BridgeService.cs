@@ -138,7 +138,7 @@ namespace BridgeServer
         {
             object key = Params[0];
             IEnumerable<object[]> rows = Rows(ProviderName).Where(row => "".Equals(key) || Equals(row[0], key));
-            object[] records = (Count == -1 ? rows : rows.Take(Count)).ToArray();
+            object[] records = (Count == -1 ? rows : rows.Take(Count)).ToArray<object>();
             RecsOut = records.Length;
             return records;
         }
@@ -176,7 +176,7 @@ namespace BridgeServer
         {
             Match m = Regex.Match(sql, @"^\s*(SELECT \* FROM|DELETE FROM)\s+(\w+)\s*$", RegexOptions.IgnoreCase);
             if (!m.Success) throw new FaultException("Sentencia no soportada: " + sql);
-            object[] rows = Rows(m.Groups[2].Value);
+            object[] rows = Rows(m.Groups[2].Value).ToArray<object>();
             if (m.Groups[1].Value.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)) return rows;
             lock (Companies) Providers()[m.Groups[2].Value].Clear();
             return rows.Length;
