@@ -46,9 +46,9 @@ namespace KNmPasfeBD
 
         /// <summary>
         /// A FaultException is caught before CommunicationException because it derives from it; in
-        /// the other order service faults would trigger a reconnect. A failure to communicate or a
-        /// timeout causes exactly one reconnect and retry, and a failure on the retry reaches the
-        /// COM caller unwrapped.
+        /// the other order service faults would trigger a reconnect. Never retried, because a dropped
+        /// connection may already have applied the updates on the server; where a method retries,
+        /// a failure on the retry reaches the COM caller unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -61,8 +61,8 @@ namespace KNmPasfeBD
                 return res;
             }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (res == null) { return System.DBNull.Value; } return res; }
-            catch (TimeoutException t) { InicializaServer(); object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (res == null) { return System.DBNull.Value; } return res; }
+            catch (CommunicationException c) { throw new COMException(c.GetType().FullName + Message); }
+            catch (TimeoutException t) { throw new COMException(t.GetType().FullName + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
@@ -305,8 +305,8 @@ namespace KNmPasfeBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, retried once after a reconnect. pDataIN is cast again inside the
-        /// handler, so a cast failure there is not wrapped.
+        /// Like AS_ApplyUpdates, never retried, because a dropped connection may already have executed
+        /// the statement on the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -319,8 +319,8 @@ namespace KNmPasfeBD
                 return retornoEjecucion;
             }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); object[] data = (object[])pDataIN; object[] dataWCFOut; int retornoEjecucion = com.EjecutarSQL(data, out dataWCFOut, out pStError); pDataOUT = dataWCFOut; return retornoEjecucion; }
-            catch (TimeoutException t) { InicializaServer(); object[] data = (object[])pDataIN; object[] dataWCFOut; int retornoEjecucion = com.EjecutarSQL(data, out dataWCFOut, out pStError); pDataOUT = dataWCFOut; return retornoEjecucion; }
+            catch (CommunicationException c) { throw new COMException(c.GetType().FullName + "  " + Message); }
+            catch (TimeoutException t) { throw new COMException(t.GetType().FullName + "  " + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
         }
 

@@ -1,6 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using BridgeServer;
+using KactusDiscovery;
+using KNmPasfeBD.ServiceReference;
 using Xunit;
 
 namespace KNmPasfeBD.Tests
@@ -37,6 +40,47 @@ namespace KNmPasfeBD.Tests
             COMException e = Assert.Throws<COMException>(() => bridge.Generic(new object[] { 1 }, out dataOut));
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
             Assert.Throws<COMException>(() => bridge.AS_Execute("reconexion", "DELETE FROM reconexion", ref parameters, ref owner));
+        }
+
+        /// <summary>Does what the stand-in does, then drops the connection before the reply, as a lost reply does.</summary>
+        public class ReplyLostService : BridgeService, IBridgeService
+        {
+            public static int Calls;
+
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                Calls++;
+                object res = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                OperationContext.Current.Channel.Abort();
+                return res;
+            }
+
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                Calls++;
+                int res = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+                OperationContext.Current.Channel.Abort();
+                return res;
+            }
+        }
+
+        [Fact]
+        public void UpdatesAndSQLAreNotSentAgainWhenTheReplyIsLost()
+        {
+            host.Abort();
+            host = new ServiceHost(typeof(ReplyLostService));
+            ServiceWrapper<IBridgeService>.AddKnownTypes(host.AddServiceEndpoint(typeof(IBridgeService), ServiceWrapper<IBridgeService>.CreateBinding(), "net.tcp://localhost:" + Port + "/KNmPasfeWCF"));
+            host.Open();
+            KNmPasfe bridge = Connect();
+            int errors;
+            object dataOut;
+            string error;
+            ReplyLostService.Calls = 0;
+            Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("una_vez", new object[] { new object[] { 1 } }, 0, out errors, ref owner));
+            Assert.Equal(1, ReplyLostService.Calls);
+            bridge = Connect();
+            Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "DELETE FROM una_vez" }, out dataOut, out error));
+            Assert.Equal(2, ReplyLostService.Calls);
         }
 
         [Fact]
