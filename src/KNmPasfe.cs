@@ -170,14 +170,15 @@ namespace KNmPasfeBD
         }
 
         /// <summary>
-        /// Replaces the channel without closing the previous one, and stores both arguments for a
-        /// later reconnect.
+        /// Aborts the previous channel, which a reconnect finds dropped, replaces it, and stores both
+        /// arguments for a later reconnect.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmPasfeBD.ServiceReference.IBridgeService>(valueA, valueB).Channel;
         }
 
