@@ -35,8 +35,8 @@ namespace KNmPasfeBD
         /// Connection arguments kept from the last Set_Appserver call so that InicializaServer can
         /// build a new channel to the same service.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// User-facing text sent back when a call fails on timeout or communication without a
@@ -158,7 +158,7 @@ namespace KNmPasfeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // If ProgramLogin itself hits a communication failure or a timeout, it returns 0 and
             // the retry goes ahead on the new channel.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -175,8 +175,8 @@ namespace KNmPasfeBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
 
             if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KNmPasfeBD.ServiceReference.IBridgeService>(valueA, valueB).Channel;
