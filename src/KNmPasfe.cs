@@ -85,8 +85,8 @@ namespace KNmPasfeBD
             // sent back in pr are not returned.
             try { object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pr, ref OwnerData); Params = ""; return res; }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pr, ref OwnerData); Params = ""; return res; }
-            catch (TimeoutException t) { InicializaServer(); object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pr, ref OwnerData); Params = ""; return res; }
+            catch (CommunicationException) { InicializaServer(); object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pr, ref OwnerData); Params = ""; return res; }
+            catch (TimeoutException) { InicializaServer(); object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pr, ref OwnerData); Params = ""; return res; }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
 
@@ -107,7 +107,7 @@ namespace KNmPasfeBD
             }
             try { return com.AS_DataRequest(ProviderName, d); }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); return com.AS_DataRequest(ProviderName, d); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_DataRequest(ProviderName, d); }
             catch (TimeoutException t) { throw new COMException(t.GetType().FullName + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -116,7 +116,7 @@ namespace KNmPasfeBD
         {
             try { return com.AS_GetProviderNames(); }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); return com.AS_GetProviderNames(); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetProviderNames(); }
             catch (TimeoutException t) { throw new COMException(t.GetType().FullName + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -125,7 +125,7 @@ namespace KNmPasfeBD
         {
             try { return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (TimeoutException t) { throw new COMException(t.GetType().FullName + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -134,7 +134,7 @@ namespace KNmPasfeBD
         {
             try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (FaultException p) { throw new COMException(p.Message); }
-            catch (CommunicationException c) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (TimeoutException t) { throw new COMException(t.GetType().FullName + Message); }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
