@@ -74,7 +74,7 @@ namespace KNmPasfeBD
             // wrapped into a one-element array, because the service contract takes object[].
             if (Params is DBNull) { Params = ""; }
             object[] pr;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pr = (object[])Params;
             else
             {
