@@ -197,10 +197,8 @@ namespace KNmPasfeBD
             {
                 g_data_in = p_data_in;
 
-                object[] d = (object[])p_data_in;
-
                 object[] dOut;
-                int iden = com.ProgramLogin(d, out dOut, out p_txtError);
+                int iden = com.ProgramLogin((object[])p_data_in, out dOut, out p_txtError);
                 p_data_out = dOut;
                 return iden;
 
@@ -268,9 +266,8 @@ namespace KNmPasfeBD
         {
             try
             {
-                object[] data = (object[])pArrPrograma;
                 object[] dataWCFOut;
-                com.BuscarPathProgramaArreglo(data, pStParams, pStTipUsua, pStCodUsua, out dataWCFOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataWCFOut);
                 pDataOUT = dataWCFOut;
             }
             catch (FaultException p) { throw new COMException(p.Message); }
@@ -283,8 +280,7 @@ namespace KNmPasfeBD
         {
             try
             {
-                object[] data = (object[])pDataIN;
-                return com.GenerarRMT(data);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException p) { throw new COMException(p.Message); }
             catch (CommunicationException c) { throw new COMException(c.GetType().FullName + "  " + Message); }
@@ -296,8 +292,7 @@ namespace KNmPasfeBD
         {
             try
             {
-                object[] data = (object[])pDataIN;
-                com.AsignaEmpresa(data);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException p) { throw new COMException(p.Message); }
             catch (CommunicationException c) { throw new COMException(c.GetType().FullName + "  " + Message); }
@@ -313,9 +308,8 @@ namespace KNmPasfeBD
         {
             try
             {
-                object[] data = (object[])pDataIN;
                 object[] dataWCFOut;
-                int retornoEjecucion = com.EjecutarSQL(data, out dataWCFOut, out pStError);
+                int retornoEjecucion = com.EjecutarSQL((object[])pDataIN, out dataWCFOut, out pStError);
                 pDataOUT = dataWCFOut;
                 return retornoEjecucion;
             }
