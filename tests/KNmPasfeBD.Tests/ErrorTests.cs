@@ -8,7 +8,7 @@ using Xunit;
 
 namespace KNmPasfeBD.Tests
 {
-    /// <summary>The error paths that the jobs rest on: service faults and a dropped connection.</summary>
+    /// <summary>The error paths that the calls rest on: service faults and a dropped connection.</summary>
     public class ErrorTests : ServiceTest
     {
         private object owner;

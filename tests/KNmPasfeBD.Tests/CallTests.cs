@@ -5,13 +5,13 @@ using Xunit;
 
 namespace KNmPasfeBD.Tests
 {
-    /// <summary>One test a job of KNmPasfe, driven as a COM client drives it.</summary>
-    public class JobTests : ServiceTest
+    /// <summary>One test for each call of KNmPasfe, driven as a COM client drives it.</summary>
+    public class CallTests : ServiceTest
     {
         private readonly KNmPasfe bridge;
         private object owner;
 
-        public JobTests()
+        public CallTests()
         {
             bridge = Connect();
         }
